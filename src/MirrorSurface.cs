@@ -204,7 +204,8 @@ internal sealed class MirrorSurface : MonoBehaviour
         // Just above the top frame bar. For example, h = 2.2 gives 1.1 + 0.06 + 0.04 = 1.2 m above
         // the mirror's center.
         float housingY = h / 2f + FrameWidth + 0.04f;
-        float z = -0.044f;
+        // The housing's back sits at WallZ, just short of the wall behind the glass.
+        float z = WallZ - LampDepth / 2f;
 
         AddBox("Lamp", new Vector3(0f, housingY + FrameWidth / 2f, z), new Vector3(housingWidth, FrameWidth, LampDepth), DarkMetal());
         glowMaterial = UnlitMaterial(unlit, "Truck Mirror Lamp", new Color(1f, 0.94f, 0.82f));
