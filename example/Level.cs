@@ -11,14 +11,13 @@ namespace Example;
 /// </summary>
 public sealed class Level
 {
-    public static readonly Vector3 DefaultEye = new Vector3(-22.5f, 2.2f, 0.3f);
     /// <summary>
     /// The player's eye above the feet, meters.
     /// </summary>
     private const float EyeHeight = 1.5f;
 
     private readonly PlayerAvatar player;
-    private Vector3 eye = DefaultEye;
+    private Vector3 eye = new Vector3(-22.5f, 2.2f, 0.3f);
     private float lookUp;
     private float lookSide;
 
@@ -35,6 +34,12 @@ public sealed class Level
     public TruckHealer Healer { get; }
     public Camera MainCamera { get; }
     public PlayerAvatarVisuals Visuals => player.playerAvatarVisuals;
+    /// <summary>
+    /// The plug-in's mirror in the truck, found by name as the game's hierarchy shows it; null while
+    /// there is none.
+    /// </summary>
+    public Transform Mirror => Truck.Find("Truck Mirror");
+    public Camera Reflection => Mirror.Find("Truck Mirror Camera").GetComponent<Camera>();
 
     /// <summary>
     /// As BepInEx does: the plug-in's component on an object of its own, whose Awake the engine sends.

@@ -49,10 +49,9 @@ internal static class Program
     /// </summary>
     private static void Show(Level level)
     {
-        Transform truck = level.Truck;
-        Transform mirror = truck.Find("Truck Mirror");
+        Transform mirror = level.Mirror;
         if (!mirror) Console.WriteLine("mirror: none");
-        else ShowMirror(truck, mirror);
+        else ShowMirror(level, mirror);
 
         PlayerAvatarVisuals visuals = level.Visuals;
         Console.WriteLine($"main camera drew: {string.Join(", ", level.MainCamera.LastDrawn)}");
@@ -60,8 +59,9 @@ internal static class Program
         Console.WriteLine($"avatar upper body: up {Text(Degrees(visuals.bodyTopUpTransform.localRotation))}, side {Text(Degrees(visuals.bodyTopSideTransform.localRotation))}");
     }
 
-    private static void ShowMirror(Transform truck, Transform mirror)
+    private static void ShowMirror(Level level, Transform mirror)
     {
+        Transform truck = level.Truck;
         List<Transform> parts = new List<Transform>();
         mirror.GetComponentsInChildren(false, parts);
         foreach (Transform part in parts)
@@ -77,7 +77,7 @@ internal static class Program
             Console.WriteLine($"{line}, layer {LayerMask.LayerToName(part.gameObject.layer)}");
         }
 
-        Camera reflection = mirror.Find("Truck Mirror Camera").GetComponent<Camera>();
+        Camera reflection = level.Reflection;
         Console.WriteLine($"reflection camera: position {Text(truck.InverseTransformPoint(reflection.transform.position))}, " +
                           $"near {Number(reflection.nearClipPlane)}, far {Number(reflection.farClipPlane)}");
         Console.WriteLine($"reflection projection: {reflection.projectionMatrix}");

@@ -60,13 +60,9 @@ public abstract class Game : IDisposable
         File.WriteAllLines(ConfigPath, lines.ToList());
     }
 
-    protected static Transform Mirror(Level level) => level.Truck.Find("Truck Mirror");
-
-    protected static Camera Reflection(Level level) => Mirror(level).Find("Truck Mirror Camera").GetComponent<Camera>();
-
     protected static float GlassWidth(Level level)
     {
-        Vector3[] corners = Mirror(level).GetComponent<MeshFilter>().sharedMesh.vertices;
+        Vector3[] corners = level.Mirror.GetComponent<MeshFilter>().sharedMesh.vertices;
         return corners.Max(corner => corner.x) - corners.Min(corner => corner.x);
     }
 

@@ -32,11 +32,11 @@ public sealed class LiveSettingsTests : Game
         Frames(1);
         Write("UpdateEveryNFrames", "2");
         Frames(OverASecond);
-        int renders = Reflection(level).RenderCount;
+        int renders = level.Reflection.RenderCount;
         Frames(10);
 
         Assert.Equal(1, Placements());
-        Assert.Equal(renders + 5, Reflection(level).RenderCount);
+        Assert.Equal(renders + 5, level.Reflection.RenderCount);
     }
 
     [Fact]
@@ -47,7 +47,7 @@ public sealed class LiveSettingsTests : Game
         Write("Enabled", "false");
         Frames(OverASecond);
 
-        Assert.False(Mirror(level));
+        Assert.False(level.Mirror);
         Assert.False(MirrorSurface.Instance);
     }
 

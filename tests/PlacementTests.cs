@@ -12,7 +12,7 @@ public sealed class PlacementTests : Game
         Example.Level level = Start();
         Frames(1);
 
-        Transform mirror = Mirror(level);
+        Transform mirror = level.Mirror;
         Near(new Vector3(-24.08f, 2.05f, 0.15f), level.Truck.InverseTransformPoint(mirror.position));
         // The glass faces its -Z, into the truck along the truck's +X.
         Near(level.Truck.rotation * Vector3.right, -mirror.forward);
@@ -51,7 +51,7 @@ public sealed class PlacementTests : Game
         if (noCollider) Object.DestroyImmediate(wall.GetComponent<BoxCollider>());
         Frames(1);
 
-        Assert.Equal(expectedX, level.Truck.InverseTransformPoint(Mirror(level).position).x, 3);
+        Assert.Equal(expectedX, level.Truck.InverseTransformPoint(level.Mirror.position).x, 3);
         if (warning != null) Assert.Contains($"[Warning:TruckMirror] {warning}", Log.ToString());
         else Assert.DoesNotContain("Warning", Log.ToString());
     }
@@ -63,7 +63,7 @@ public sealed class PlacementTests : Game
         level.Healer.transform.SetParent(null, true);
         Frames(1);
 
-        Assert.False(Mirror(level));
+        Assert.False(level.Mirror);
         Assert.Contains("[Warning:TruckMirror] No truck around Truck Healer, no mirror", Log.ToString());
     }
 }

@@ -15,7 +15,7 @@ public sealed class ReflectionTests : Game
         Example.Level level = Start();
         Frames(3);
 
-        Camera reflection = Reflection(level);
+        Camera reflection = level.Reflection;
         Assert.Equal(3, reflection.RenderCount);
         Near(new Vector3(-25.66f, 2.2f, 0.3f), level.Truck.InverseTransformPoint(reflection.transform.position));
         Assert.Equal(1.58f, reflection.nearClipPlane, 3);
@@ -24,7 +24,7 @@ public sealed class ReflectionTests : Game
         Assert.Equal(2f * 1.58f / 2.25f, projection.m00, 3);
         Assert.Equal(0.3f / 2.25f, projection.m02, 3);
         Assert.Equal(-0.3f / 2.2f, projection.m12, 3);
-        Assert.Same(reflection.targetTexture, Mirror(level).GetComponent<MeshRenderer>().sharedMaterial.mainTexture);
+        Assert.Same(reflection.targetTexture, level.Mirror.GetComponent<MeshRenderer>().sharedMaterial.mainTexture);
         Assert.DoesNotContain("Truck Mirror", reflection.LastDrawn);
     }
 
@@ -34,7 +34,7 @@ public sealed class ReflectionTests : Game
         Example.Level level = Start();
         Frames(1);
 
-        Assert.All(OwnParts, part => Assert.Contains(part, Reflection(level).LastDrawn));
+        Assert.All(OwnParts, part => Assert.Contains(part, level.Reflection.LastDrawn));
         Assert.All(OwnParts, part => Assert.DoesNotContain(part, level.MainCamera.LastDrawn));
         List<Renderer> renderers = new List<Renderer>();
         level.Visuals.GetComponentsInChildren(false, renderers);
@@ -54,7 +54,7 @@ public sealed class ReflectionTests : Game
         level.Look(0f, lookSide);
         Frames(1);
 
-        RenderTexture texture = Reflection(level).targetTexture;
+        RenderTexture texture = level.Reflection.targetTexture;
         Assert.Equal((width, height), (texture.width, texture.height));
     }
 
@@ -64,7 +64,7 @@ public sealed class ReflectionTests : Game
         Example.Level level = Start("[Performance]", "UpdateEveryNFrames = 3");
         Frames(9);
 
-        Assert.Equal(3, Reflection(level).RenderCount);
+        Assert.Equal(3, level.Reflection.RenderCount);
     }
 
     [Theory]
@@ -76,7 +76,7 @@ public sealed class ReflectionTests : Game
         level.PutEye(new Vector3(eyeX, 2.2f, 0.3f));
         Frames(3);
 
-        Assert.Equal(0, Reflection(level).RenderCount);
+        Assert.Equal(0, level.Reflection.RenderCount);
     }
 
     [Fact]
@@ -85,7 +85,7 @@ public sealed class ReflectionTests : Game
         Example.Level level = Start("[Performance]", "ReflectionShadows = false");
         Frames(1);
 
-        Assert.False(Reflection(level).LastRenderHadShadows);
+        Assert.False(level.Reflection.LastRenderHadShadows);
         Assert.True(level.MainCamera.LastRenderHadShadows);
         Assert.Equal(ShadowQuality.All, QualitySettings.shadows);
     }
